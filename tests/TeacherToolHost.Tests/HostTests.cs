@@ -38,14 +38,7 @@ namespace GalleRa.Tools.Tests
         [Fact]
         public void CompressionSelfTestShrinksLargeImagesAndKeepsSmallOnes()
         {
-            var large = Path.Combine(Ui.Temp, "large.png");
-            var random = new Random(1);
-            using (var image = new Bitmap(2400, 1600))
-            {
-                for (var x = 0; x < image.Width; x += 4)
-                    for (var y = 0; y < image.Height; y += 4) image.SetPixel(x, y, Color.FromArgb(random.Next(256), random.Next(256), random.Next(256)));
-                image.Save(large, ImageFormat.Png);
-            }
+            var large = Ui.Draw("large.png", 2400, 1600, true, ImageFormat.Png);
             var compressed = Path.Combine(Ui.Temp, "large-out.jpg");
             Assert.Equal(0, Main("--compress-self-test", large, compressed));
             Assert.True(new FileInfo(compressed).Length < new FileInfo(large).Length);
@@ -55,8 +48,7 @@ namespace GalleRa.Tools.Tests
                 Assert.Equal(new Size(1920, 1280), result.Size);
             }
 
-            var small = Path.Combine(Ui.Temp, "small.jpg");
-            using (var image = new Bitmap(8, 8)) image.Save(small, ImageFormat.Jpeg);
+            var small = Ui.Draw("small.jpg", 8, 8, false, ImageFormat.Jpeg);
             var copy = Path.Combine(Ui.Temp, "small-out.jpg");
             Assert.Equal(0, Main("--compress-self-test", small, copy));
             Assert.Equal(File.ReadAllBytes(small), File.ReadAllBytes(copy));

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -19,6 +21,18 @@ namespace GalleRa.Tools.Tests
         {
             Directory.CreateDirectory(Temp);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Temp);
+            AppDomain.CurrentDomain.ProcessExit += delegate { Directory.Delete(Temp, true); };
+        }
+
+        // Opens a tool as a user does: through its button in the host window.
+        internal static T Open<T>(string title) where T : Form
+        {
+            using (var host = new ToolHostForm())
+            {
+                host.Show();
+                Click(host, title);
+                return (T)Application.OpenForms.Cast<Form>().Last();
+            }
         }
 
         internal static IEnumerable<T> All<T>(Control root) where T : Control
@@ -30,9 +44,10 @@ namespace GalleRa.Tools.Tests
             }
         }
 
-        internal static void Click(Control root, string text)
+        // Clicks the button; see Answer for what it returns.
+        internal static string Click(Control root, string text, string button = "OK", string saveAs = null)
         {
-            All<Button>(root).Single(x => x.Text == text).PerformClick();
+            return Answer(() => All<Button>(root).Single(x => x.Text == text).PerformClick(), button, saveAs);
         }
 
         internal static object Field(object target, string name)
@@ -40,13 +55,16 @@ namespace GalleRa.Tools.Tests
             return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
         }
 
+        // Calls a non-public method; a Type as target calls a static one.
         internal static object Call(object target, string name, params object[] args)
         {
-            return target.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).Invoke(target, args);
+            var type = target as Type ?? target.GetType();
+            return type.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).Invoke(target is Type ? null : target, args);
         }
 
-        // Runs the action; a message box it opens is read and answered with the named button. Returns its text, or null.
-        internal static string Answer(Action action, string button = "OK")
+        // Runs the action; a message box it opens is read and answered with the named button (so no test hangs on one),
+        // a save dialog saves to saveAs. Returns the message's text, or null.
+        internal static string Answer(Action action, string button = "OK", string saveAs = null)
         {
             string message = null;
             var timer = new Timer { Interval = 50 };
@@ -55,12 +73,32 @@ namespace GalleRa.Tools.Tests
                 foreach (var box in Application.OpenForms.Cast<Form>().Where(x => x.GetType().Name == "MessageBoxForm").ToList())
                 {
                     message = (string)Field(box, "msgbox_text");
-                    Click(box, button);
+                    All<Button>(box).Single(x => x.Text == button).PerformClick();
+                }
+                foreach (var dialog in Application.OpenForms.Cast<Form>().Where(x => x.GetType().Name == "DialogForm" && saveAs != null).ToList())
+                {
+                    All<ComboBox>(dialog).Single(x => x.DropDownStyle == ComboBoxStyle.DropDown).Text = saveAs;
+                    All<Button>(dialog).Single(x => x.Text == "Save").PerformClick();
                 }
             };
             timer.Start();
             try { action(); } finally { timer.Dispose(); }
             return message;
+        }
+
+        // Draws a test image: noisy ones compress well as JPG, plain ones do not shrink.
+        internal static string Draw(string name, int width, int height, bool noisy, ImageFormat format)
+        {
+            var path = Path.Combine(Temp, name);
+            var random = new Random(1);
+            using (var image = new Bitmap(width, height))
+            {
+                if (noisy)
+                    for (var x = 0; x < width; x += 4)
+                        for (var y = 0; y < height; y += 4) image.SetPixel(x, y, Color.FromArgb(random.Next(256), random.Next(256), random.Next(256)));
+                image.Save(path, format);
+            }
+            return path;
         }
 
         internal static void Pump(int milliseconds, Func<bool> done = null)

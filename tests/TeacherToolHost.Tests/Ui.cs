@@ -15,13 +15,13 @@ namespace GalleRa.Tools.Tests
     // Drives the tools' own windows as a user would: finds controls, clicks buttons, answers message boxes.
     static class Ui
     {
-        internal static readonly string Temp = Path.Combine(Path.GetTempPath(), "teacher-tools-tests-" + Guid.NewGuid().ToString("N"));
+        internal static readonly string Temp = Path.Combine(Path.GetTempPath(), "teacher-tools-tests");
 
         static Ui()
         {
+            if (Directory.Exists(Temp)) Directory.Delete(Temp, true);
             Directory.CreateDirectory(Temp);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Temp);
-            AppDomain.CurrentDomain.ProcessExit += delegate { Directory.Delete(Temp, true); };
         }
 
         // Opens a tool as a user does: through its button in the host window.

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -11,13 +10,14 @@ namespace GalleRa.Tools.Tests
 {
     public class ImageToolkitTests
     {
-        // Sets what the file and folder dialogs would have set.
+        // Chooses the images through the file dialog, then sets what the folder dialog would have set.
         static ImageToolkitForm Open(string output, params string[] images)
         {
             var form = Ui.Open<ImageToolkitForm>("图片处理器");
-            ((List<string>)Ui.Field(form, "files")).AddRange(images);
-            Ui.Call(form, "RefreshList");
-            ((TextBox)Ui.Field(form, "output")).Text = output;
+            foreach (var image in images) Ui.Click(form, "选择图片", fileName: image);
+            var folder = (TextBox)Ui.Field(form, "output");
+            Assert.Equal(Path.Combine(Ui.Temp, "处理后的图片"), folder.Text);
+            folder.Text = output;
             return form;
         }
 

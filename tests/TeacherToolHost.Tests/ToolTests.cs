@@ -26,7 +26,7 @@ namespace GalleRa.Tools.Tests
                 Ui.Click(form, "复制结果");
                 Assert.Equal(result, Clipboard.GetText());
                 var saved = Path.Combine(Ui.Temp, "groups.txt");
-                Ui.Click(form, "保存TXT", saveAs: saved);
+                Ui.Click(form, "保存TXT", fileName: saved);
                 Assert.Equal(Encoding.UTF8.GetPreamble().Concat(Encoding.UTF8.GetBytes(result)), File.ReadAllBytes(saved));
 
                 ((TextBox)Ui.Field(form, "names")).Text = "甲\r\n甲";

@@ -45,9 +45,9 @@ namespace GalleRa.Tools.Tests
         }
 
         // Clicks the button; see Answer for what it returns.
-        internal static string Click(Control root, string text, string button = "OK", string saveAs = null)
+        internal static string Click(Control root, string text, string button = "OK", string fileName = null)
         {
-            return Answer(() => All<Button>(root).Single(x => x.Text == text).PerformClick(), button, saveAs);
+            return Answer(() => All<Button>(root).Single(x => x.Text == text).PerformClick(), button, fileName);
         }
 
         internal static object Field(object target, string name)
@@ -63,8 +63,8 @@ namespace GalleRa.Tools.Tests
         }
 
         // Runs the action; a message box it opens is read and answered with the named button (so no test hangs on one),
-        // a save dialog saves to saveAs. Returns the message's text, or null.
-        internal static string Answer(Action action, string button = "OK", string saveAs = null)
+        // a file dialog takes fileName. Returns the message's text, or null.
+        internal static string Answer(Action action, string button = "OK", string fileName = null)
         {
             string message = null;
             var timer = new Timer { Interval = 50 };
@@ -75,10 +75,10 @@ namespace GalleRa.Tools.Tests
                     message = (string)Field(box, "msgbox_text");
                     All<Button>(box).Single(x => x.Text == button).PerformClick();
                 }
-                foreach (var dialog in Application.OpenForms.Cast<Form>().Where(x => x.GetType().Name == "DialogForm" && saveAs != null).ToList())
+                foreach (var dialog in Application.OpenForms.Cast<Form>().Where(x => x.GetType().Name == "DialogForm" && fileName != null).ToList())
                 {
-                    All<ComboBox>(dialog).Single(x => x.DropDownStyle == ComboBoxStyle.DropDown).Text = saveAs;
-                    All<Button>(dialog).Single(x => x.Text == "Save").PerformClick();
+                    All<ComboBox>(dialog).Single(x => x.DropDownStyle == ComboBoxStyle.DropDown).Text = fileName;
+                    ((Button)dialog.AcceptButton).PerformClick();
                 }
             };
             timer.Start();

@@ -36,21 +36,26 @@ namespace GalleRa.Tools.Tests
             File.WriteAllText(broken, "not an image");
             using (var form = Open(output, large, small, broken))
             {
-                Assert.Equal("处理完成：生成 1 张，原图已较小 1 张，失败 1 张\r\n\r\n以下图片处理失败：\r\nbroken.png", Run(form));
+                var message = "处理完成：生成 1 张，原图已较小 1 张，失败 1 张\r\n\r\n以下图片处理失败：\r\nbroken.png";
+                Assert.Equal(message, Run(form));
                 var compressed = Path.Combine(output, "photo-压缩.jpg");
                 Assert.True(new FileInfo(compressed).Length < new FileInfo(large).Length);
                 Assert.Equal(File.ReadAllBytes(small), File.ReadAllBytes(Path.Combine(output, "icon-原图已较小.jpg")));
                 var first = File.ReadAllBytes(compressed);
-                Run(form);
+                var list = (ListBox)Ui.Field(form, "fileList");
+                // Starting again and clearing the list while the batch runs change neither the batch nor its progress.
+                form.BeginInvoke(new Action(() => { Run(form); Ui.Click(form, "清空"); }));
+                Assert.Equal(message, Run(form));
+                Assert.Empty(list.Items);
                 Assert.Equal(first, File.ReadAllBytes(compressed));
                 Assert.True(File.Exists(Path.Combine(output, "photo-压缩 (2).jpg")));
                 Assert.True(File.Exists(Path.Combine(output, "icon-原图已较小 (2).jpg")));
+                Assert.False(File.Exists(Path.Combine(output, "photo-压缩 (3).jpg")));
 
-                var list = (ListBox)Ui.Field(form, "fileList");
+                Ui.Click(form, "选择图片", fileName: small);
                 list.SelectedIndex = 0;
                 Ui.Click(form, "移除选中");
-                Assert.Equal(new[] { "icon.jpg", "broken.png" }, list.Items.Cast<string>());
-                Ui.Click(form, "清空");
+                Assert.Empty(list.Items);
                 Assert.Equal("请先选择图片。", Run(form));
             }
             using (var form = Open("", small)) Assert.Equal("请选择输出文件夹。", Run(form));

@@ -54,17 +54,18 @@ namespace GalleRa.Tools.Tests
                 Ui.Click(form, "+5 分");
                 Select(form, "第4组");
                 Ui.Answer(() => Ui.Call(form, "OnKeyDown", new KeyEventArgs(Keys.Add)));
+                Ui.Answer(() => Ui.Call(form, "OnKeyDown", new KeyEventArgs(Keys.Add)));  // the selection stays on 第4组
                 Select(form, "第3组");
                 Ui.Click(form, "-1 分");
                 Ui.Click(form, "新增小组");
-                Assert.Equal(new[] { "第3组:4", "第4组:1", "第1组:0", "第2组:0", "第5组:0", "第6组:0", "第7组:0" }, Names(form));
+                Assert.Equal(new[] { "第3组:4", "第4组:2", "第1组:0", "第2组:0", "第5组:0", "第6组:0", "第7组:0" }, Names(form));
                 Select(form, "第7组");
                 Ui.Click(form, "删除小组", "Yes");
                 Assert.Equal(6, Names(form).Length);
                 using (var reopened = Ui.Open<ScoreboardForm>("课堂计分板")) Assert.Equal(Names(form), Names(reopened));
 
                 Ui.Click(form, "复制排名");
-                Assert.StartsWith(string.Join(Environment.NewLine, "1. 第3组：4 分", "2. 第4组：1 分", "3. 第1组：0 分"), Clipboard.GetText());
+                Assert.StartsWith(string.Join(Environment.NewLine, "1. 第3组：4 分", "2. 第4组：2 分", "3. 第1组：0 分"), Clipboard.GetText());
                 Ui.Click(form, "全部清零", "Yes");
                 Assert.All(Names(form), x => Assert.EndsWith(":0", x));
 

@@ -26,6 +26,7 @@ namespace GalleRa.Tools
         readonly Label explanation = new Label();
         readonly TextBox output = new TextBox();
         readonly ProgressBar progress = new ProgressBar();
+        bool processing;
 
         internal ImageToolkitForm() : base("图片处理器", "一个工具完成图片压缩、尺寸调整和格式转换，原图不会被覆盖。", 980, 720)
         {
@@ -163,6 +164,7 @@ namespace GalleRa.Tools
 
         void ProcessAll()
         {
+            if (processing) return;
             if (files.Count == 0)
             {
                 MessageBox.Show("请先选择图片。", Text); return;
@@ -174,12 +176,14 @@ namespace GalleRa.Tools
             Directory.CreateDirectory(output.Text);
             progress.Maximum = files.Count; progress.Value = 0;
             int success = 0, smaller = 0; List<string> failed = new List<string>();
-            foreach (string file in files)
+            processing = true;
+            foreach (string file in files.ToArray())
             {
                 try { if (ProcessOne(file)) success++; else smaller++; }
                 catch { failed.Add(Path.GetFileName(file)); }
                 progress.Value++; Application.DoEvents();
             }
+            processing = false;
             string message = "处理完成：生成 " + success + " 张" + (smaller > 0 ? "，原图已较小 " + smaller + " 张" : "") + "，失败 " + failed.Count + " 张";
             SetStatus(message);
             if (failed.Count > 0)

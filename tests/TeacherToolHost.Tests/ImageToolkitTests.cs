@@ -52,10 +52,11 @@ namespace GalleRa.Tools.Tests
                 Assert.True(File.Exists(Path.Combine(output, "icon-原图已较小 (2).jpg")));
                 Assert.False(File.Exists(Path.Combine(output, "photo-压缩 (3).jpg")));
 
-                Ui.Click(form, "选择图片", fileName: small);
+                foreach (var image in new[] { large, small, broken }) Ui.Click(form, "选择图片", fileName: image);
                 list.SelectedIndex = 0;
                 Ui.Click(form, "移除选中");
-                Assert.Empty(list.Items);
+                Assert.Equal(new[] { "icon.jpg", "broken.png" }, list.Items.Cast<string>());
+                Ui.Click(form, "清空");
                 Assert.Equal("请先选择图片。", Run(form));
             }
             using (var form = Open("", small)) Assert.Equal("请选择输出文件夹。", Run(form));

@@ -14,11 +14,16 @@ namespace GalleRa.Tools.Tests
         static ImageToolkitForm Open(string output, params string[] images)
         {
             var form = Ui.Open<ImageToolkitForm>("图片处理器");
-            foreach (var image in images) Ui.Click(form, "选择图片", fileName: image);
+            Choose(form, images);
             var folder = (TextBox)Ui.Field(form, "output");
             Assert.Equal(Path.Combine(Ui.Temp, "处理后的图片"), folder.Text);
             folder.Text = output;
             return form;
+        }
+
+        static void Choose(ImageToolkitForm form, params string[] images)
+        {
+            foreach (var image in images) Ui.Click(form, "选择图片", fileName: image);
         }
 
         static string Run(ImageToolkitForm form)
@@ -52,7 +57,7 @@ namespace GalleRa.Tools.Tests
                 Assert.True(File.Exists(Path.Combine(output, "icon-原图已较小 (2).jpg")));
                 Assert.False(File.Exists(Path.Combine(output, "photo-压缩 (3).jpg")));
 
-                foreach (var image in new[] { large, small, broken }) Ui.Click(form, "选择图片", fileName: image);
+                Choose(form, large, small, broken);
                 list.SelectedIndex = 0;
                 Ui.Click(form, "移除选中");
                 Assert.Equal(new[] { "icon.jpg", "broken.png" }, list.Items.Cast<string>());
